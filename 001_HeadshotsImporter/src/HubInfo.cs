@@ -1,0 +1,21 @@
+namespace HeadshotsImporter
+{
+    public class HubInfo
+    {
+        public int ID = -1;
+        public string Name = "";
+
+        /// <summary>
+        /// The display name of the hub object
+        /// </summary>
+        public string DisplayName
+        {
+            get
+            {
+                // Name is a public field and can be set to null, so the display name falls back to
+                // an empty string.
+                return Name ?? "";
+            }
+        }
+    }
+}
