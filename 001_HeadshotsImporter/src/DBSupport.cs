@@ -1790,6 +1790,49 @@ namespace HeadshotsImporter
 		}
 
 		// ==============================================================================
+		public List<CandidateHS> GetCandidatesWithoutHeadshots( bool bDoConnect=true )
+		{
+			// Each candidate comes once, with its first choice, even when it stands in several
+			// contests of the selected events. An empty list when there is none.
+			List<CandidateHS> lstCands = new List<CandidateHS>( );
+
+			try
+			{
+				m_dbCommand.Parameters.Clear( );
+				String strEventsJoin = ( Globals.EventsSelected.Count > 0 ) ? CND_JOIN_CONTESTS : "";
+				String strEventsQuery = getEventsQuery( );
+				String strWhere = "WHERE " + strEventsQuery;
+				if( !String.IsNullOrEmpty( strEventsQuery ) )
+					strWhere += "AND ";
+				strWhere += "NOT (ch.ID IS NULL) AND (m.ID IS NULL)";
+				String strQuery = CND_SELECT + strEventsJoin + strWhere + " ORDER BY c.ID ASC, ch.ID ASC";
+
+				List<CandidateHS> lstRows = loadMatchingDBCandidates( strQuery, bDoConnect, "CandidatesWithoutHeadshots" );
+				if( lstRows != null )
+				{
+					foreach( CandidateHS objCand in lstRows )
+					{
+						if( lstCands.Count == 0 || lstCands[lstCands.Count - 1].ID != objCand.ID )
+						{
+							lstCands.Add( objCand );
+						}
+					}
+				}
+			}
+			catch( Exception exp )
+			{
+				BLSoft.ErrorLog.LogWarning( "CandidatesWithoutHeadshots: Searching candidates without headshots failed. Reason: " + exp.Message );
+			}
+
+			if( bDoConnect )
+			{
+				Disconnect( );
+			}
+
+			return lstCands;
+		}
+
+		// ==============================================================================
 		public byte[] convertImageToByteArray( System.Drawing.Image image, System.Drawing.Imaging.ImageFormat imgFormat=null )
 		{
 			using( System.IO.MemoryStream ms = new System.IO.MemoryStream( ) )
@@ -2008,6 +2051,89 @@ namespace HeadshotsImporter
 				{
 					objThumbnailImg.Dispose( );
 				}
+			}
+
+			if( bDoConnect )
+			{
+				Disconnect( );
+			}
+
+			return bSuccess;
+		}
+
+		// ==============================================================================
+		public bool InsertGenericHeadshot( CandidateHS objCand, String strFileExt, byte[] arrBytes, ref String strReason, bool bDoConnect=true )
+		{
+			bool bSuccess = false;
+
+			if( !bDoConnect || Connect( ) )
+			{
+				// Named after the generic headshot file, the way InsertCandidateMedia names a row
+				// after its file. The bytes are stored as given; only the thumbnail is encoded
+				// here, as JPEG for jpg or jpeg and as PNG otherwise.
+				String strName = System.IO.Path.GetFileNameWithoutExtension( Globals.GenHSFile );
+				String strExt = strFileExt.ToLower( ).TrimStart( '.' );
+				ImageFormat imgFmt = ( strExt.Equals( "jpg" ) || strExt.Equals( "jpeg" ) ) ? ImageFormat.Jpeg : ImageFormat.Png;
+
+				int nHeight = 0;
+				int nWidth = 0;
+				byte[] byThumbnailData = null;
+				try
+				{
+					using( System.IO.MemoryStream ms = new System.IO.MemoryStream( arrBytes ) )
+					using( System.Drawing.Image objMediaImg = System.Drawing.Image.FromStream( ms ) )
+					{
+						nHeight = objMediaImg.Height;
+						nWidth = objMediaImg.Width;
+						int nThumbSize = Math.Max( Globals.ThumbnailSize, 30 );
+						using( System.Drawing.Image objThumbnailImg = Utils.ResizeImage( objMediaImg, nThumbSize, nThumbSize, true ) )
+						{
+							byThumbnailData = convertImageToByteArray( objThumbnailImg, imgFmt );
+						}
+					}
+				}
+				catch( Exception exp )
+				{
+					BLSoft.ErrorLog.LogWarning( "Unable to get the generic headshot image or its thumbnail for " + objCand.DisplayNameWithID + ". Reason: " + exp.Message );
+				}
+
+				MySqlCommand dbCmd = new MySqlCommand( );
+				dbCmd.Connection = m_dbConn;
+				using( MySqlTransaction myTrans = m_dbConn.BeginTransaction( ) )
+				{
+					try
+					{
+						dbCmd.CommandText = "INSERT INTO media (name, ext, height, width, media, thumbnail, binID) VALUES (@name, @ext, @height, @width, @media, @thumbnail, @binID)";
+						dbCmd.Parameters.AddWithValue( "@name", strName );
+						dbCmd.Parameters.AddWithValue( "@ext", strExt );
+						dbCmd.Parameters.AddWithValue( "@height", nHeight );
+						dbCmd.Parameters.AddWithValue( "@width", nWidth );
+						dbCmd.Parameters.AddWithValue( "@media", arrBytes );
+						dbCmd.Parameters.AddWithValue( "@thumbnail", byThumbnailData );
+						dbCmd.Parameters.AddWithValue( "@binID", ( Globals.BinSelected == null || Globals.BinSelected.ID <= 0 ) ? (object) null : Globals.BinSelected.ID );
+						dbCmd.ExecuteNonQuery( );
+						int nMediaID = (int) dbCmd.LastInsertedId;
+
+						dbCmd.Parameters.Clear( );
+						dbCmd.CommandText = "UPDATE elc_candidate SET headShotMediaID=@mediaID WHERE ID=@candID";
+						dbCmd.Parameters.AddWithValue( "@mediaID", nMediaID );
+						dbCmd.Parameters.AddWithValue( "@candID", objCand.ID );
+						dbCmd.ExecuteNonQuery( );
+
+						myTrans.Commit( );
+						objCand.MediaID = nMediaID;
+						bSuccess = true;
+					}
+					catch( Exception exp )
+					{
+						strReason = exp.Message.Contains( "max_allowed_packet" ) ? String.Format( "Image is too big! Media={0} bytes.", arrBytes.Length ) : exp.Message;
+						myTrans.Rollback( );
+					}
+				}
+			}
+			else
+			{
+				strReason = "Unable to connect to database.";
 			}
 
 			if( bDoConnect )

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 using Telerik.WinControls;
 using Telerik.WinControls.UI;
 
-using MineRia;
+using BLSoft;
 
 namespace HeadshotsImporter
 {
