@@ -1,0 +1,85 @@
+using System.Drawing;
+using System.Drawing.Imaging;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using HeadshotsImporter;
+using Xunit;
+
+namespace Tests
+{
+    public class GenericHeadshotsTests
+    {
+        private readonly string imageFile = Path.Combine(Path.GetTempPath(), "generic_headshot.png");
+
+        public GenericHeadshotsTests()
+        {
+            TestDb.Reset();
+            using (Bitmap bmp = new Bitmap(80, 120))
+            {
+                bmp.Save(imageFile, ImageFormat.Png);
+            }
+        }
+
+        private static T Find<T>(Form form, string name) where T : class
+        {
+            object found = form.Controls.Find(name, true).FirstOrDefault();
+            if (found == null)
+            {
+                found = form.Controls.OfType<StatusStrip>().Single().Items[name];
+            }
+            return (T)found;
+        }
+
+        [Fact]
+        public void AssignGivesEveryCandidateOfTheEventWithoutHeadshotTheImage()
+        {
+            int eventID = TestDb.Event("2024-11-05", "General");
+            int otherEventID = TestDb.Event("2022-11-08", "Midterm");
+            int contest1 = TestDb.Contest(eventID), contest2 = TestDb.Contest(eventID), otherContest = TestDb.Contest(otherEventID);
+            int mediaID = TestDb.Exec("INSERT INTO media (name, ext) VALUES ('own', 'jpg')");
+            int twoContests = TestDb.Candidate("Ann", "Lee", null, null, contest1, contest2);
+            int single = TestDb.Candidate("Bob", "Ray", null, null, contest2);
+            int withHeadshot = TestDb.Candidate("Cy", "Doe", null, mediaID, contest1);
+            int otherEvent = TestDb.Candidate("Di", "Fox", null, null, otherContest);
+            TestDb.SelectEvent(eventID);
+            Globals.GenHSFile = imageFile;
+            Globals.DbInstMgr = new DbInstMgr(1);
+
+            string messageCaption = null;
+            string status = null, files = null;
+            DialogResult result;
+            using (FormGenHeadshots form = new FormGenHeadshots())
+            using (Timer timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    Form message = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Visible);
+                    if (message != null)
+                    {
+                        messageCaption = message.Text;
+                        status = Find<ToolStripItem>(form, "StatusText").Text;
+                        files = Find<ToolStripItem>(form, "StatusFiles").Text;
+                        message.Close();
+                    }
+                };
+                form.Shown += (s, e) =>
+                {
+                    Assert.Equal(imageFile, Find<TextBox>(form, "TbxGenHSFile").Text);
+                    Find<Button>(form, "BtnAssign").PerformClick();
+                    timer.Start();
+                };
+                result = form.ShowDialog();
+            }
+
+            Assert.Equal(DialogResult.OK, result);
+            Assert.Equal("Generic Headshots", messageCaption);
+            Assert.Equal("Inserting Headshots: 100% done", status);
+            Assert.Equal("Candidates: 2", files);
+            Assert.Equal(2, TestDb.Column("SELECT ID FROM media WHERE name = 'generic_headshot' AND ext = 'png' AND width = 80 AND height = 120").Count);
+            Assert.Equal(new object[] { twoContests, single }, TestDb.Column("SELECT c.ID FROM elc_candidate c JOIN media m ON m.ID = c.headshotMediaID WHERE m.name = 'generic_headshot' ORDER BY c.ID"));
+            Assert.Equal(mediaID, TestDb.Column("SELECT headshotMediaID FROM elc_candidate WHERE ID = @p0", withHeadshot)[0]);
+            Assert.Null(TestDb.Column("SELECT headshotMediaID FROM elc_candidate WHERE ID = @p0", otherEvent)[0]);
+        }
+    }
+}
