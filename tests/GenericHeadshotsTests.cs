@@ -81,5 +81,51 @@ namespace Tests
             Assert.Equal(mediaID, TestDb.Column("SELECT headshotMediaID FROM elc_candidate WHERE ID = @p0", withHeadshot)[0]);
             Assert.Null(TestDb.Column("SELECT headshotMediaID FROM elc_candidate WHERE ID = @p0", otherEvent)[0]);
         }
+
+        [Theory]
+        [InlineData(true, "", "Generic Headshot File is not specified")]
+        [InlineData(true, "missing.png", "Generic Headshot File doesn't exists")]
+        [InlineData(false, null, "Please select an Election Event in the main UI first.")]
+        public void AssignStaysOffWithoutFileOrEvent(bool selectEvent, string file, string message)
+        {
+            if (selectEvent)
+            {
+                TestDb.SelectEvent(TestDb.Event("2024-11-05", "General"));
+            }
+            Globals.GenHSFile = file ?? imageFile;
+
+            using (FormGenHeadshots form = new FormGenHeadshots())
+            {
+                form.Show();
+                Assert.False(Find<Button>(form, "BtnAssign").Enabled);
+                Assert.Equal(message, Find<ToolStripItem>(form, "StatusText").Text);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void InsertGenericHeadshotFailsWithReasonAndNoCandidatesGiveAnEmptyList()
+        {
+            DBSupport db = new DBSupport();
+            string reason = "";
+            db.Init(ref reason);
+            Assert.Empty(db.GetCandidatesWithoutHeadshots(true));
+
+            int candidateID = TestDb.Candidate("Ann", "Lee");
+            TestDb.Exec("ALTER TABLE media MODIFY ext VARCHAR(2) NOT NULL");
+            try
+            {
+                CandidateHS candidate = new CandidateHS { ID = candidateID };
+                Assert.False(db.InsertGenericHeadshot(candidate, ".jpeg", File.ReadAllBytes(imageFile), ref reason, true));
+                Assert.Contains("ext", reason);
+                Assert.Equal(0, candidate.MediaID);
+                Assert.Empty(TestDb.Column("SELECT ID FROM media"));
+                Assert.Null(TestDb.Column("SELECT headshotMediaID FROM elc_candidate")[0]);
+            }
+            finally
+            {
+                TestDb.Exec("ALTER TABLE media MODIFY ext VARCHAR(16) NOT NULL");
+            }
+        }
     }
 }
