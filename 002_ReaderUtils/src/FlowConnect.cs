@@ -33,7 +33,7 @@ namespace ReaderUtils
 				// first part of web service initialization
 				if (!FlowServer.StartsWith("http://") && !FlowServer.StartsWith("https://"))
 				{
-				  flowServer = $"http://{FlowServer}";
+				  flowServer = $"http://{flowServer}";
 				}
                 // check if the server supports https, if so, use that instead
                 bool https = IsHttps(flowServer);
