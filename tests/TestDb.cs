@@ -47,15 +47,10 @@ namespace Tests
         /// <summary> Runs one statement with its values as @p0, @p1, ... and returns the inserted ID. </summary>
         public static int Exec(string sql, params object[] values)
         {
-            using (MySqlConnection conn = new MySqlConnection(ConnectionString))
-            using (MySqlCommand cmd = new MySqlCommand(sql, conn))
+            using (MySqlCommand cmd = Command(sql, values))
             {
-                for (int i = 0; i < values.Length; i++)
-                {
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                conn.Open();
                 cmd.ExecuteNonQuery();
+                cmd.Connection.Close();
                 return (int)cmd.LastInsertedId;
             }
         }
@@ -64,23 +59,26 @@ namespace Tests
         public static List<object> Column(string sql, params object[] values)
         {
             List<object> result = new List<object>();
-            using (MySqlConnection conn = new MySqlConnection(ConnectionString))
-            using (MySqlCommand cmd = new MySqlCommand(sql, conn))
+            using (MySqlCommand cmd = Command(sql, values))
+            using (MySqlDataReader rdr = cmd.ExecuteReader(System.Data.CommandBehavior.CloseConnection))
             {
-                for (int i = 0; i < values.Length; i++)
+                while (rdr.Read())
                 {
-                    cmd.Parameters.AddWithValue("@p" + i, values[i]);
-                }
-                conn.Open();
-                using (MySqlDataReader rdr = cmd.ExecuteReader())
-                {
-                    while (rdr.Read())
-                    {
-                        result.Add(rdr.IsDBNull(0) ? null : rdr.GetValue(0));
-                    }
+                    result.Add(rdr.IsDBNull(0) ? null : rdr.GetValue(0));
                 }
             }
             return result;
+        }
+
+        private static MySqlCommand Command(string sql, object[] values)
+        {
+            MySqlCommand cmd = new MySqlCommand(sql, new MySqlConnection(ConnectionString));
+            for (int i = 0; i < values.Length; i++)
+            {
+                cmd.Parameters.AddWithValue("@p" + i, values[i]);
+            }
+            cmd.Connection.Open();
+            return cmd;
         }
 
         public static int Event(string date, string name, object hubID = null) => Exec("INSERT INTO elc_event (date, name, hubID) VALUES (@p0, @p1, @p2)", date, name, hubID);
