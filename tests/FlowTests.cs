@@ -21,7 +21,7 @@ namespace Tests
         public FlowServerFixture()
         {
             string file = Path.Combine(Path.GetTempPath(), "flow_preferences.txt");
-            File.WriteAllLines(file, new[] { "Database,DBLocation," + TestDb.Server, "Database,DBPort," + TestDb.Port, "Database,DBName," + TestDb.Name, "Database,DBLogin," + TestDb.User, "Database,DBPassword," + TestDb.Password });
+            File.WriteAllLines(file, new[] { "Database,DBLocation," + TestDb.Server, "Database,DBPort," + TestDb.Port, "Database,DBName," + TestDb.Name, "Database,DBLogin," + TestDb.User, "Database,DBPassword," + TestDb.Password, "Display,DBName,Headlines" });
             int port = FreePort();
             server = Process.Start(new ProcessStartInfo("mono", $"\"{Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "FlowServer.exe")}\" {port} \"{file}\"") { UseShellExecute = false, RedirectStandardOutput = true });
             server.StandardOutput.ReadLine();
@@ -77,11 +77,13 @@ namespace Tests
                 FlowConnect flow = new FlowConnect(url);
                 ICollection<FlowPreferenceItem> prefs = flow.GetPreferences();
                 Assert.Null(flow.GetPreferencesException);
-                Assert.Equal(5, prefs.Count);
+                Assert.Equal(6, prefs.Count);
                 Assert.Equal(TestDb.Name, prefs.GetValue("DBName"));
                 Assert.Equal("", prefs.GetValue("Missing"));
                 Assert.StartsWith("http://127.0.0.1:", flow.FlowServer);
             }
+
+            Assert.Equal("", new List<FlowPreferenceItem> { new FlowPreferenceItem("Database", "DBPort", null) }.GetValue("DBPort"));
 
             FlowConnect down = new FlowConnect(server.DownUrl);
             Assert.Empty(down.GetPreferences());
@@ -102,6 +104,9 @@ namespace Tests
             Assert.True(ContentGroups.ValidateFlowCredentials(TestDb.Server, TestDb.Name, TestDb.Port, TestDb.User, TestDb.Password, "reporter", "reporter pass"));
             Assert.False(ContentGroups.ValidateFlowCredentials(TestDb.Server, TestDb.Name, TestDb.Port, TestDb.User, "wrong", "reporter", "reporter pass", out error));
             Assert.Contains("ConnectionString used", error);
+            Assert.DoesNotContain("wrong", error);
+            Assert.False(ContentGroups.ValidateFlowCredentials(TestDb.Server, TestDb.Name, TestDb.Port, TestDb.User, "pa;ss", "reporter", "reporter pass", out error));
+            Assert.DoesNotContain("pa;ss", error);
             Assert.True(ContentGroups.ValidateFlowCredentialsWithString(TestDb.ConnectionString, "admin", "admin pass", out error));
             using (MySqlConnection conn = new MySqlConnection(TestDb.ConnectionString))
             {

@@ -121,7 +121,7 @@ namespace ReaderUtils
               }
               catch (Exception ex)
               {
-                  errorMsg = ex.Message + " : [" + connectionString + "]";
+                  errorMsg = ex.Message + " : [" + WithoutPassword(connectionString) + "]";
                   return (false);
               }
 
@@ -159,7 +159,7 @@ namespace ReaderUtils
             }
             catch (Exception ex)
             {
-                errorMsg = ex.Message + " : ConnectionString used: " + conn.ConnectionString;
+                errorMsg = ex.Message + " : ConnectionString used: " + WithoutPassword(conn.ConnectionString);
                 return (false);
             }
 
@@ -343,7 +343,11 @@ namespace ReaderUtils
                         {
                             while (rdr.Read())
                             {
-                                contentGroups.Add((rdr).GetString(1), (rdr).GetInt32(0));
+                                // each name once, the first kept, so a repeated hub name or a hub named "Global" doesn't fail the list
+                                if (!contentGroups.ContainsKey((rdr).GetString(1)))
+                                {
+                                    contentGroups.Add((rdr).GetString(1), (rdr).GetInt32(0));
+                                }
                             }
                         }
 
@@ -358,6 +362,19 @@ namespace ReaderUtils
             catch
             {
                 return false;
+            }
+        }
+
+        /// <summary> the connection string for an error message, without its password; empty when it can't be read </summary>
+        private static string WithoutPassword(string connectionString)
+        {
+            try
+            {
+                return new MySqlConnectionStringBuilder(connectionString) { Password = null }.ConnectionString;
+            }
+            catch (ArgumentException)
+            {
+                return string.Empty;
             }
         }
 

@@ -32,17 +32,17 @@ namespace ReaderUtils
 	/// <summary> add some helper functions to flow preferences </summary>
 	public static class FlowPreferenceItemExtensions
     {
-        /// <summary> get a single value, assuming you know the group and name </summary>
+        /// <summary> get a single value by its name; where groups share the name, the first one's </summary>
 		/// <param name="prefKeyList"> pref key list source </param>
         /// <param name="keyName"> name of the key to look for </param>
 		/// <returns> the value </returns>
 		public static string GetValue(this ICollection<FlowPreferenceItem> prefKeyList, string keyName)
 		{
-			FlowPreferenceItem retval = prefKeyList.Where(x => x.Name == keyName).SingleOrDefault();
+			FlowPreferenceItem retval = prefKeyList.Where(x => x.Name == keyName).FirstOrDefault();
 
 			if ( retval != null)
 			{
-				return retval.Value.ToString();
+				return retval.Value?.ToString() ?? string.Empty;
 			}
 
 			return string.Empty;
