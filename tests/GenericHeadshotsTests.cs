@@ -1,3 +1,4 @@
+using System;
 using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
@@ -31,6 +32,36 @@ namespace Tests
             return (T)found;
         }
 
+        private string messageCaption, status, files;
+
+        /// <summary> Shows the dialog, runs beforeAssign, clicks Assign, hands the form to whileRunning on each tick and closes the message box that ends the run. </summary>
+        private DialogResult Assign(Action<FormGenHeadshots> beforeAssign, Action<FormGenHeadshots> whileRunning = null)
+        {
+            using (FormGenHeadshots form = new FormGenHeadshots())
+            using (Timer timer = new Timer { Interval = 50 })
+            {
+                timer.Tick += (s, e) =>
+                {
+                    whileRunning?.Invoke(form);
+                    Form message = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Visible);
+                    if (message != null)
+                    {
+                        messageCaption = message.Text;
+                        status = Find<ToolStripItem>(form, "StatusText").Text;
+                        files = Find<ToolStripItem>(form, "StatusFiles").Text;
+                        message.Close();
+                    }
+                };
+                form.Shown += (s, e) =>
+                {
+                    beforeAssign(form);
+                    Find<Button>(form, "BtnAssign").PerformClick();
+                    timer.Start();
+                };
+                return form.ShowDialog();
+            }
+        }
+
         [Fact]
         public void AssignGivesEveryCandidateOfTheEventWithoutHeadshotTheImage()
         {
@@ -46,31 +77,7 @@ namespace Tests
             Globals.GenHSFile = imageFile;
             Globals.DbInstMgr = new DbInstMgr(1);
 
-            string messageCaption = null;
-            string status = null, files = null;
-            DialogResult result;
-            using (FormGenHeadshots form = new FormGenHeadshots())
-            using (Timer timer = new Timer { Interval = 50 })
-            {
-                timer.Tick += (s, e) =>
-                {
-                    Form message = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f != form && f.Visible);
-                    if (message != null)
-                    {
-                        messageCaption = message.Text;
-                        status = Find<ToolStripItem>(form, "StatusText").Text;
-                        files = Find<ToolStripItem>(form, "StatusFiles").Text;
-                        message.Close();
-                    }
-                };
-                form.Shown += (s, e) =>
-                {
-                    Assert.Equal(imageFile, Find<TextBox>(form, "TbxGenHSFile").Text);
-                    Find<Button>(form, "BtnAssign").PerformClick();
-                    timer.Start();
-                };
-                result = form.ShowDialog();
-            }
+            DialogResult result = Assign(form => Assert.Equal(imageFile, Find<TextBox>(form, "TbxGenHSFile").Text));
 
             Assert.Equal(DialogResult.OK, result);
             Assert.Equal("Generic Headshots", messageCaption);
@@ -80,6 +87,46 @@ namespace Tests
             Assert.Equal(new object[] { twoContests, single }, TestDb.Column("SELECT c.ID FROM elc_candidate c JOIN media m ON m.ID = c.headshotMediaID WHERE m.name = 'generic_headshot' ORDER BY c.ID"));
             Assert.Equal(mediaID, TestDb.Column("SELECT headshotMediaID FROM elc_candidate WHERE ID = @p0", withHeadshot)[0]);
             Assert.Null(TestDb.Column("SELECT headshotMediaID FROM elc_candidate WHERE ID = @p0", otherEvent)[0]);
+        }
+
+        [Fact]
+        public void CancelStopsTheInsertsAndFailuresAreNotReportedAsCompleted()
+        {
+            int contest = TestDb.Contest(TestDb.Event("2024-11-05", "General"));
+            for (int i = 0; i < 200; i++)
+            {
+                TestDb.Candidate("First" + i, "Last" + i, null, null, contest);
+            }
+            TestDb.SelectEvent(1);
+            Globals.GenHSFile = imageFile;
+            Globals.DbInstMgr = new DbInstMgr(1);
+
+            Assert.Equal(DialogResult.Cancel, Assign(form => { }, form =>
+            {
+                if (Find<ToolStripItem>(form, "StatusText").Text.StartsWith("Inserting"))
+                {
+                    Find<Button>(form, "BtnCancel").PerformClick();
+                }
+            }));
+            int inserted;
+            do
+            {
+                inserted = TestDb.Column("SELECT ID FROM media").Count;
+                System.Threading.Thread.Sleep(500);
+            } while (TestDb.Column("SELECT ID FROM media").Count != inserted);
+            Assert.True(inserted < 100);
+
+            TestDb.Exec("RENAME TABLE elc_choice TO elc_choice_gone");
+            try
+            {
+                Assert.Equal(DialogResult.Abort, Assign(form => { }));
+            }
+            finally
+            {
+                TestDb.Exec("RENAME TABLE elc_choice_gone TO elc_choice");
+            }
+            Assert.Equal(DialogResult.Abort, Assign(form => File.Delete(imageFile)));
+            Assert.Equal(inserted, TestDb.Column("SELECT ID FROM media").Count);
         }
 
         [Theory]

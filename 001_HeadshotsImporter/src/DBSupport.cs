@@ -1793,7 +1793,8 @@ namespace HeadshotsImporter
 		public List<CandidateHS> GetCandidatesWithoutHeadshots( bool bDoConnect=true )
 		{
 			// Each candidate comes once, with its first choice, even when it stands in several
-			// contests of the selected events. An empty list when there is none.
+			// contests of the selected events. An empty list when there is none, null when the
+			// search failed.
 			List<CandidateHS> lstCands = new List<CandidateHS>( );
 
 			try
@@ -1822,6 +1823,7 @@ namespace HeadshotsImporter
 			catch( Exception exp )
 			{
 				BLSoft.ErrorLog.LogWarning( "CandidatesWithoutHeadshots: Searching candidates without headshots failed. Reason: " + exp.Message );
+				lstCands = null;
 			}
 
 			if( bDoConnect )

@@ -135,7 +135,8 @@ namespace HeadshotsImporter
         #endregion UI functions
 
         #region Headshot UI cmd functions
-        private void cmdInsertGenericHeadshots()
+        /// <summary> false when the image, a DB instance or the candidates could not be had; the reason is in the error log </summary>
+        private bool cmdInsertGenericHeadshots()
         {
             byte[] arrFileBytes = null;
             try
@@ -146,7 +147,7 @@ namespace HeadshotsImporter
             catch (Exception excp)
             {
                 ErrorLog.LogError("Unable to insert generic headshots caused by exception on loading the image from '" + Globals.GenHSFile + "'. Reason: " + excp.Message);
-                return;
+                return false;
             }
 
             string strFileExt = Path.GetExtension(Globals.GenHSFile);
@@ -155,59 +156,69 @@ namespace HeadshotsImporter
 
             // One DB instance serves the whole loop and is passed to each insert, so
             // insertGenericHeadshot does not acquire its own. The early returns happen before
-            // anything needs freeing.
+            // anything needs freeing, and the finally below frees it whatever happens in the loop.
             DbPoolInst objDbInst = Globals.DbInstMgr.GetDbInst(true, "InsertGenericHeadshots");
             if (objDbInst == null)
             {
                 ErrorLog.LogError("Unable to insert generic headshots. Reason: Db Instance not available.");
-                return;
+                return false;
             }
 
-            // list of all candidates we currently have in each race with no headshots recorded in the db
-            List<CandidateHS> colCandidatesWithoutHS = objDbInst.Db.GetCandidatesWithoutHeadshots(true);
-
-            int iTotalHS = colCandidatesWithoutHS.Count;
-
-            statusFiles("Candidates: " + iTotalHS.ToString());
-
-            if (iTotalHS > 0)
+            try
             {
-                int iCurrent = 0;
-                int iPercent = 0;
-                // Report about every 1% but at least every 10 inserts: 2500 candidates gives 25,
-                // 300 gives 3, raised to 10.
-                int iMsgInterval = iTotalHS / 100;
-                if (iMsgInterval < 10) { iMsgInterval = 10; }
+                // list of all candidates we currently have in each race with no headshots recorded in the db
+                List<CandidateHS> colCandidatesWithoutHS = objDbInst.Db.GetCandidatesWithoutHeadshots(true);
+                if (colCandidatesWithoutHS == null) { return false; }
 
-                BgwrkrUICmd.ReportProgress(3, 0);
+                int iTotalHS = colCandidatesWithoutHS.Count;
 
-                for (int i = 0; i < iTotalHS; i++)
+                statusFiles("Candidates: " + iTotalHS.ToString());
+
+                if (iTotalHS > 0)
                 {
-                    CandidateHS objCand = colCandidatesWithoutHS[i];
+                    int iCurrent = 0;
+                    int iPercent = 0;
+                    // Report about every 1% but at least every 10 inserts: 2500 candidates gives 25,
+                    // 300 gives 3, raised to 10.
+                    int iMsgInterval = iTotalHS / 100;
+                    if (iMsgInterval < 10) { iMsgInterval = 10; }
 
-                    if (insertGenericHeadshot(objCand, strFileExt, arrFileBytes, objDbInst))
+                    BgwrkrUICmd.ReportProgress(3, 0);
+
+                    for (int i = 0; i < iTotalHS; i++)
                     {
-                        iCurrent++;
+                        // Cancel or shutdown stops the loop; the candidates done so far keep the image.
+                        if (BgwrkrUICmd.CancellationPending || Globals.IsClosing || m_bCancelled) { break; }
+
+                        CandidateHS objCand = colCandidatesWithoutHS[i];
+
+                        if (insertGenericHeadshot(objCand, strFileExt, arrFileBytes, objDbInst))
+                        {
+                            iCurrent++;
+                        }
+
+                        // iCurrent counts only successful inserts, so the percentage is based on
+                        // successes.
+                        if ((iCurrent % iMsgInterval) == 0)
+                        {
+                            // For example, 250 of 2500 gives 10.
+                            iPercent = (int)Math.Round(((double)iCurrent / (double)iTotalHS) * 100.0);
+                            BgwrkrUICmd.ReportProgress(3, iPercent);
+                        }
                     }
 
-                    // iCurrent counts only successful inserts, so the percentage is based on
-                    // successes.
-                    if ((iCurrent % iMsgInterval) == 0)
-                    {
-                        // For example, 250 of 2500 gives 10.
-                        iPercent = (int)Math.Round(((double)iCurrent / (double)iTotalHS) * 100.0);
-                        BgwrkrUICmd.ReportProgress(3, iPercent);
-                    }
+                    // 100 hides the progress bar, even when some inserts failed.
+                    BgwrkrUICmd.ReportProgress(3, 100);
                 }
-
-                // 100 hides the progress bar, even when some inserts failed.
-                BgwrkrUICmd.ReportProgress(3, 100);
             }
-
-            Globals.DbInstMgr.FreeDbInst(objDbInst);
+            finally
+            {
+                Globals.DbInstMgr.FreeDbInst(objDbInst);
+            }
 
             // Runs on the worker thread, so the UI stays responsive during the pause.
             Thread.Sleep(250);     // brief pause so user can see end results before it closes
+            return true;
         }
 
         /// <summary>
@@ -252,8 +263,8 @@ namespace HeadshotsImporter
         {
             BackgroundWorker worker = sender as BackgroundWorker;
 
-            // The cancel and closing flags are checked only here, before the work starts.
-            if (!(worker.CancellationPending || Globals.IsClosing || m_bCancelled)) { cmdInsertGenericHeadshots(); }
+            // The cancel and closing flags are checked here, before the work starts, and before each insert.
+            if (!(worker.CancellationPending || Globals.IsClosing || m_bCancelled)) { e.Result = cmdInsertGenericHeadshots(); }
         }
 
         private void BgwrkrUICmd_ProgressChanged(object sender, ProgressChangedEventArgs e)
@@ -291,8 +302,12 @@ namespace HeadshotsImporter
 
             if (!m_bCancelled)
             {
-                RadMessageBox.Show("Set Generic Headshots completed", "Generic Headshots");
-                this.DialogResult = DialogResult.OK;
+                // An exception in the worker or a false result is a failure, never reported as completed.
+                bool bFailed = (e.Error != null) || false.Equals(e.Result);
+                if (e.Error != null) { ErrorLog.LogError("Unable to insert generic headshots. Reason: " + e.Error.Message); }
+
+                RadMessageBox.Show(bFailed ? "Set Generic Headshots failed, see the error log" : "Set Generic Headshots completed", "Generic Headshots");
+                this.DialogResult = bFailed ? DialogResult.Abort : DialogResult.OK;
                 this.Close();
             }
         }
