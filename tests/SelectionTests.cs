@@ -23,9 +23,10 @@ namespace Tests
             Globals.HubSelectedName = "West";
             db.GetContentGroups();
             Assert.Equal(new[] { "<Global>", "East", "West" }, Globals.LstHubs.Select(h => h.Name));
-            Assert.Equal(0, Globals.HubSelected.ID);
+            Assert.Equal("West", Globals.HubSelected.Name);
 
             Globals.HubSelected = null;
+            Globals.HubSelectedName = "";
             db.GetContentGroups();
             Assert.Equal("<Global>", Globals.HubSelected.Name);
         }

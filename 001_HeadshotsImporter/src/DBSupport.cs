@@ -202,11 +202,12 @@ namespace HeadshotsImporter
 			objHub.ID = 0;
 			objHub.Name = "<Global>";
 			Globals.LstHubs.Add( objHub );
-			// When nothing is selected, "<Global>" becomes the selection.
+			// When nothing is selected, "<Global>" becomes the selection, until the loop below
+			// finds the hub of a saved name.
 			if( Globals.HubSelected == null )
 			{
 				Globals.HubSelected = objHub;
-				Globals.HubSelectedName = objHub.Name;
+				if( String.IsNullOrEmpty( Globals.HubSelectedName ) ) { Globals.HubSelectedName = objHub.Name; }
 			}
 
 			if( Connect( ) )
@@ -225,7 +226,7 @@ namespace HeadshotsImporter
 								objHub.Name = myData.IsDBNull( 1 ) ? "" : myData.GetString( 1 );
 								Globals.LstHubs.Add( objHub );
 
-								if( Globals.HubSelected == null && Globals.HubSelectedName.Equals( objHub.Name ) )
+								if( Globals.HubSelected.ID == 0 && Globals.HubSelectedName.Equals( objHub.Name ) )
 								{
 									Globals.HubSelected = objHub;
 								}
@@ -1552,6 +1553,12 @@ namespace HeadshotsImporter
 					}
 				}
 
+				// With no part to try there is no match, rather than every candidate.
+				if( lstWhereNames.Count == 0 )
+				{
+					return null;
+				}
+
 				String strEventsJoin = (Globals.EventsSelected.Count > 0) ? CND_JOIN_CONTESTS : "";
 				String strEventsQuery = getEventsQuery();
 				String strOrderNames = "";
@@ -1580,8 +1587,6 @@ namespace HeadshotsImporter
 						strOrderNames = "(" + strNames + ")";
 					}
 				}
-				// When no part qualifies and no event is selected, there is no WHERE and every
-				// candidate row is returned.
 				if( strOrderNames.Length > 0 )
 				{
 					strOrderNames = "WHERE " + strOrderNames;

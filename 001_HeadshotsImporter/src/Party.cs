@@ -43,6 +43,9 @@ namespace HeadshotsImporter
             elected = objParty.elected;
             votes = objParty.votes;
             votePercentage = objParty.votePercentage;
+            electedPrev = new List<int>(objParty.electedPrev);
+            votesPrev = new List<int>(objParty.votesPrev);
+            votePercentagePrev = new List<double>(objParty.votePercentagePrev);
         }
 
     }
