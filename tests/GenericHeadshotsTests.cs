@@ -151,12 +151,16 @@ namespace Tests
         }
 
         [Fact]
-        public void InsertGenericHeadshotFailsWithReasonAndNoCandidatesGiveAnEmptyList()
+        public void InsertGenericHeadshotFailsWithReasonAndCandidateSearchTellsNoneFromFailed()
         {
             DBSupport db = new DBSupport();
             string reason = "";
             db.Init(ref reason);
             Assert.Empty(db.GetCandidatesWithoutHeadshots(true));
+            Globals.MySQLPort = 1;
+            DBSupport down = new DBSupport();
+            down.Init(ref reason);
+            Assert.Null(down.GetCandidatesWithoutHeadshots(true));
 
             int candidateID = TestDb.Candidate("Ann", "Lee");
             TestDb.Exec("ALTER TABLE media MODIFY ext VARCHAR(2) NOT NULL");

@@ -1813,6 +1813,12 @@ namespace HeadshotsImporter
 				strWhere += "NOT (ch.ID IS NULL) AND (m.ID IS NULL)";
 				String strQuery = CND_SELECT + strEventsJoin + strWhere + " ORDER BY c.ID ASC, ch.ID ASC";
 
+				// A connection that can't be opened is a failed search, not an empty one.
+				if( bDoConnect && !Connect( ) )
+				{
+					return null;
+				}
+
 				List<CandidateHS> lstRows = loadMatchingDBCandidates( strQuery, bDoConnect, "CandidatesWithoutHeadshots" );
 				if( lstRows != null )
 				{
