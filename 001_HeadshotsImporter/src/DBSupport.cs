@@ -1813,13 +1813,14 @@ namespace HeadshotsImporter
 				strWhere += "NOT (ch.ID IS NULL) AND (m.ID IS NULL)";
 				String strQuery = CND_SELECT + strEventsJoin + strWhere + " ORDER BY c.ID ASC, ch.ID ASC";
 
-				// A connection that can't be opened is a failed search, not an empty one.
+				// A connection that can't be opened is a failed search, not an empty one. Once open,
+				// the search below uses it as it is instead of connecting again.
 				if( bDoConnect && !Connect( ) )
 				{
 					return null;
 				}
 
-				List<CandidateHS> lstRows = loadMatchingDBCandidates( strQuery, bDoConnect, "CandidatesWithoutHeadshots" );
+				List<CandidateHS> lstRows = loadMatchingDBCandidates( strQuery, false, "CandidatesWithoutHeadshots" );
 				if( lstRows != null )
 				{
 					foreach( CandidateHS objCand in lstRows )
