@@ -429,8 +429,8 @@ namespace HeadshotsImporter
 							objContest.areaID = myData.IsDBNull( 2 ) ? 0 : myData.GetInt32( 2 );
 							objContest.datafeedID = myData.IsDBNull( 3 ) ? 0 : myData.GetInt32( 3 );
 							objContest.datafeedStringID = myData.IsDBNull( 4 ) ? "" : myData.GetString( 4 );
-							objContest.pollsTotal = (uint) ( myData.IsDBNull( 5 ) ? 0 : myData.GetUInt32( 5 ) );
-							objContest.pollsReported = (uint) ( myData.IsDBNull( 6 ) ? 0 : myData.GetUInt32( 6 ) );
+							objContest.pollsTotal = myData.IsDBNull( 5 ) ? 0 : myData.GetUInt32( 5 );
+							objContest.pollsReported = myData.IsDBNull( 6 ) ? 0 : myData.GetUInt32( 6 );
 
 							lstContests.Add( objContest );
 						}
@@ -586,8 +586,8 @@ namespace HeadshotsImporter
 								objContest.ID = myData.GetInt32( 0 );
 								objContest.datafeedID = myData.IsDBNull( 1 ) ? 0 : myData.GetInt32( 1 );
 								objContest.datafeedStringID = myData.IsDBNull( 2 ) ? "" : myData.GetString( 2 );
-								objContest.pollsTotal = (uint) ( myData.IsDBNull( 3 ) ? 0 : myData.GetUInt32( 3 ) );
-								objContest.pollsReported = (uint) ( myData.IsDBNull( 4 ) ? 0 : myData.GetUInt32( 4 ) );
+								objContest.pollsTotal = myData.IsDBNull( 3 ) ? 0 : myData.GetUInt32( 3 );
+								objContest.pollsReported = myData.IsDBNull( 4 ) ? 0 : myData.GetUInt32( 4 );
 								// Event, office and area IDs are copied from the arguments, not
 								// read from the row.
 								objContest.eventID = (objEvent != null) ? objEvent.ID : 0;
@@ -640,8 +640,8 @@ namespace HeadshotsImporter
 								objContest.areaID = myData.IsDBNull( 3 ) ? 0 : myData.GetInt32( 3 );
 								objContest.datafeedID = myData.IsDBNull( 4 ) ? 0 : myData.GetInt32( 4 );
 								objContest.datafeedStringID = myData.IsDBNull( 5 ) ? "" : myData.GetString( 5 );
-								objContest.pollsTotal = (uint) ( myData.IsDBNull( 6 ) ? 0 : myData.GetUInt32( 6 ) );
-								objContest.pollsReported = (uint) ( myData.IsDBNull( 7 ) ? 0 : myData.GetUInt32( 7 ) );
+								objContest.pollsTotal = myData.IsDBNull( 6 ) ? 0 : myData.GetUInt32( 6 );
+								objContest.pollsReported = myData.IsDBNull( 7 ) ? 0 : myData.GetUInt32( 7 );
 							}
 						}
 
@@ -1410,21 +1410,21 @@ namespace HeadshotsImporter
 				String strEventsJoin = (Globals.EventsSelected.Count > 0) ? CND_JOIN_CONTESTS : "";
 				String strEventsQuery = getEventsQuery();
 				String strPartyQuery = getPartyQuery( objCand );
-				String strOrderNames = "";
+				String strWhere = "";
 				bool bEvents = !String.IsNullOrEmpty( strEventsQuery );
 				bool bParty = !String.IsNullOrEmpty( strPartyQuery );
 				if( bEvents || bParty )
 				{
-					strOrderNames = "WHERE ";
+					strWhere = "WHERE ";
 					if( bEvents )
 					{
-						strOrderNames += strEventsQuery;
+						strWhere += strEventsQuery;
 					}
 					if( bParty )
 					{
 						if( bEvents )
-							strOrderNames += "AND ";
-						strOrderNames += strPartyQuery;
+							strWhere += "AND ";
+						strWhere += strPartyQuery;
 					}
 				}
 
@@ -1432,7 +1432,7 @@ namespace HeadshotsImporter
 				// without GROUP BY it filters row by row. The first pattern is "%First%Last%". The
 				// OR terms add each first-part/last-part pair. Example: first "Mary Ann" and last
 				// "Lee" add "%mary%lee%" and "%ann%lee%".
-				String strQuery = "SELECT c.ID, c.firstName, c.lastName, p.nameShort, p.datafeedChar, c.headshotMediaID, m.name as mediaName, ch.ID as choiceID, ch.contestID, CONCAT(c.firstName, ' ', c.lastName) fullName FROM elc_candidate c LEFT JOIN elc_choice ch ON ch.candidateID = c.ID LEFT JOIN elc_party p ON c.partyID = p.ID LEFT JOIN media m ON c.headshotMediaID = m.ID " + strEventsJoin + strOrderNames + " HAVING ((fullName LIKE " + addParam( "%" + strMatchName + "%" ) + ")";
+				String strQuery = CND_SELECT_FULLNAME + strEventsJoin + strWhere + " HAVING ((fullName LIKE " + addParam( "%" + strMatchName + "%" ) + ")";
 				if( lstOrderNames != null && lstOrderNames.Count > 0 )
 				{
 					foreach( String strName in lstOrderNames )
@@ -1485,13 +1485,13 @@ namespace HeadshotsImporter
 				// Unlike GetMatchCandsNames, this search applies no party filter.
 				String strEventsJoin = (Globals.EventsSelected.Count > 0) ? CND_JOIN_CONTESTS : "";
 				String strEventsQuery = getEventsQuery();
-				String strOrderNames = "";
+				String strWhere = "";
 				if( !String.IsNullOrEmpty( strEventsQuery ) )
 				{
-					strOrderNames = "WHERE " + strEventsQuery;
+					strWhere = "WHERE " + strEventsQuery;
 				}
 
-				String strQuery = "SELECT c.ID, c.firstName, c.lastName, p.nameShort, p.datafeedChar, c.headshotMediaID, m.name as mediaName, ch.ID as choiceID, ch.contestID, CONCAT(c.firstName, ' ', c.lastName) fullName FROM elc_candidate c LEFT JOIN elc_choice ch ON ch.candidateID = c.ID LEFT JOIN elc_party p ON c.partyID = p.ID LEFT JOIN media m ON c.headshotMediaID = m.ID " + strEventsJoin + strOrderNames + " HAVING ((fullName LIKE " + addParam( "%" + strMatchName + "%" ) + ")";
+				String strQuery = CND_SELECT_FULLNAME + strEventsJoin + strWhere + " HAVING ((fullName LIKE " + addParam( "%" + strMatchName + "%" ) + ")";
 				if( lstOrderNames != null && lstOrderNames.Count > 0 )
 				{
 					foreach( String strName in lstOrderNames )
@@ -1561,10 +1561,10 @@ namespace HeadshotsImporter
 
 				String strEventsJoin = (Globals.EventsSelected.Count > 0) ? CND_JOIN_CONTESTS : "";
 				String strEventsQuery = getEventsQuery();
-				String strOrderNames = "";
+				String strWhere = "";
 				if( !String.IsNullOrEmpty( strEventsQuery ) )
 				{
-					strOrderNames = strEventsQuery;
+					strWhere = strEventsQuery;
 				}
 				if( lstWhereNames.Count > 0 )
 				{
@@ -1578,21 +1578,21 @@ namespace HeadshotsImporter
 						strNames += " OR (c.LastName LIKE " + strName + ")";
 					}
 
-					if( strOrderNames.Length > 0 )
+					if( strWhere.Length > 0 )
 					{
-						strOrderNames += " AND (" + strNames + ")";
+						strWhere += " AND (" + strNames + ")";
 					}
 					else
 					{
-						strOrderNames = "(" + strNames + ")";
+						strWhere = "(" + strNames + ")";
 					}
 				}
-				if( strOrderNames.Length > 0 )
+				if( strWhere.Length > 0 )
 				{
-					strOrderNames = "WHERE " + strOrderNames;
+					strWhere = "WHERE " + strWhere;
 				}
 
-				String strQuery = "SELECT c.ID, c.firstName, c.lastName, p.nameShort, p.datafeedChar, c.headshotMediaID, m.name as mediaName, ch.ID as choiceID, ch.contestID, CONCAT(c.firstName, ' ', c.lastName) fullName FROM elc_candidate c LEFT JOIN elc_choice ch ON ch.candidateID = c.ID LEFT JOIN elc_party p ON c.partyID = p.ID LEFT JOIN media m ON c.headshotMediaID = m.ID " + strEventsJoin + strOrderNames;
+				String strQuery = CND_SELECT_FULLNAME + strEventsJoin + strWhere;
 
 				lstMatchCands = loadMatchingDBCandidates( strQuery, bDoConnect, "GetMatchCandsAsLastNames" );
 			}
@@ -2207,7 +2207,7 @@ namespace HeadshotsImporter
 				StringBuilder sb = new System.Text.StringBuilder( );
 				for( int i = 0; i < strText.Length; i++ )
 				{
-					if( (int) strText[i] < 127 )
+					if( strText[i] < 127 )
 					{
 						sb.Append( strText[i] );
 					}
