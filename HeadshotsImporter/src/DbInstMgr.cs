@@ -286,8 +286,7 @@ namespace HeadshotsImporter
             }
 
             // Returns null on failure; the reason comes back through strErrMsg.
-            objTemp = null;
-            return objTemp;
+            return null;
         }
     }
 }

@@ -202,7 +202,7 @@ namespace HeadshotsImporter
                         if ((iCurrent % iMsgInterval) == 0)
                         {
                             // For example, 250 of 2500 gives 10.
-                            iPercent = (int)Math.Round(((double)iCurrent / (double)iTotalHS) * 100.0);
+                            iPercent = (int)Math.Round(((double)iCurrent / iTotalHS) * 100.0);
                             BgwrkrUICmd.ReportProgress(3, iPercent);
                         }
                     }

@@ -57,14 +57,14 @@ namespace ReaderUtils
 			if (IsDbEnabled == false) { return; }
 			if (db == null) { return; }
 
-			string checkTableConnectionStr = $"SELECT count(*) FROM information_schema.tables WHERE table_schema = '{MySqlHelper.EscapeString(db.MySQLDbName)}' AND table_name = 'utility_status'";
+			string checkTableSql = $"SELECT count(*) FROM information_schema.tables WHERE table_schema = '{MySqlHelper.EscapeString(db.MySQLDbName)}' AND table_name = 'utility_status'";
 
 			string sql = "SELECT `ID` FROM utility_status WHERE `UtilityName` = @utilityName AND `Module` = @module";
 
 			try
 			{
 				using (var conn = new MySqlConnection { ConnectionString = db.ConnectionString })
-				using (var cmd = new MySqlCommand(checkTableConnectionStr, conn))
+				using (var cmd = new MySqlCommand(checkTableSql, conn))
 				{
 					conn.Open();
 
@@ -131,14 +131,14 @@ namespace ReaderUtils
 
 		public async Task<bool> CheckIfSupportedAsync()
 		{
-			string checkTableConnectionStr = $"SELECT count(*) FROM information_schema.tables WHERE table_schema = '{MySqlHelper.EscapeString(db.MySQLDbName)}' AND table_name = 'utility_status'";
+			string checkTableSql = $"SELECT count(*) FROM information_schema.tables WHERE table_schema = '{MySqlHelper.EscapeString(db.MySQLDbName)}' AND table_name = 'utility_status'";
 
 			try
 			{
 				IsTableAvailable = false;
 				if (db == null) { return false; }
 
-				int tableCount = Convert.ToInt32(await MySqlHelper.ExecuteScalarAsync(db.ConnectionString, checkTableConnectionStr));
+				int tableCount = Convert.ToInt32(await MySqlHelper.ExecuteScalarAsync(db.ConnectionString, checkTableSql));
 
 				IsTableAvailable = (tableCount == 1);
 			}

@@ -148,9 +148,7 @@ namespace ReaderUtils
                     {
                         if (rdr.HasRows && rdr.Read())
                         {
-                            int id = rdr.GetInt32(0);
-
-                            string rawPwd = (rdr).GetString(1);
+                            string rawPwd = rdr.GetString(1);
 
                             return ValidatePassword(flowPassword, rawPwd);
                         }
@@ -315,7 +313,7 @@ namespace ReaderUtils
                         if (rdr.Read())
                         {
                             id = rdr.GetInt32(0);
-                            passWord = (rdr).GetString(1);
+                            passWord = rdr.GetString(1);
                             isGlobal = rdr.IsDBNull(2);
                         }
                     }
@@ -344,9 +342,9 @@ namespace ReaderUtils
                             while (rdr.Read())
                             {
                                 // each name once, the first kept, so a repeated hub name or a hub named "Global" doesn't fail the list
-                                if (!contentGroups.ContainsKey((rdr).GetString(1)))
+                                if (!contentGroups.ContainsKey(rdr.GetString(1)))
                                 {
-                                    contentGroups.Add((rdr).GetString(1), (rdr).GetInt32(0));
+                                    contentGroups.Add(rdr.GetString(1), rdr.GetInt32(0));
                                 }
                             }
                         }
