@@ -247,8 +247,7 @@ namespace HeadshotsImporter
             {
                 // The ID leads the key, so equal names with different IDs give different keys;
                 // last name and party are upper-cased but first name is not.
-                string strValue = string.Format("{0}:", ID) + LastName.ToUpper() + ":" + FirstName + ":" + Party.ToUpper();
-                return strValue;
+                return string.Format("{0}:", ID) + LastName.ToUpper() + ":" + FirstName + ":" + Party.ToUpper();
             }
         }
 

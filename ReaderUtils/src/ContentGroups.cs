@@ -403,7 +403,6 @@ namespace ReaderUtils
             bool retval = false;
             // Extract the parameters from the hash
 
-            char[] delimiter = { ';' };
             string[] split = correctHash.Split(delimiter);
             int Iterations = int.Parse(split[IterationIndex]);
             byte[] Salt = Convert.FromBase64String(split[SaltIndex]);
