@@ -21,4 +21,5 @@ SQL
 mysql -uroot election < schema.sql
 mysql -uroot election_test < schema.sql
 
-xvfb-run -a dotnet test Election.slnx
+dotnet build Election.slnx
+xvfb-run -a dotnet test Election.slnx --no-build
