@@ -1553,12 +1553,6 @@ namespace HeadshotsImporter
 					}
 				}
 
-				// With no part to try there is no match, rather than every candidate.
-				if( lstWhereNames.Count == 0 )
-				{
-					return null;
-				}
-
 				String strEventsJoin = (Globals.EventsSelected.Count > 0) ? CND_JOIN_CONTESTS : "";
 				String strEventsQuery = getEventsQuery();
 				String strWhere = "";
@@ -1586,6 +1580,11 @@ namespace HeadshotsImporter
 					{
 						strWhere = "(" + strNames + ")";
 					}
+				}
+				else
+				{
+					// With no part to try there is no match, rather than every candidate.
+					return null;
 				}
 				if( strWhere.Length > 0 )
 				{
